@@ -1,0 +1,7 @@
+namespace Installer.Interfaces
+{
+    public interface INavigateAware
+    {
+        void OnNavigateTo();
+    }
+}

@@ -1,0 +1,7 @@
+namespace Installer.Interfaces.Views
+{
+    public interface IMainView : IView
+    {
+        bool? ShowDialog();
+    }
+}
