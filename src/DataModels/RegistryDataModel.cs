@@ -1,0 +1,54 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Microsoft.Win32;
+
+namespace Installer.DataModels
+{
+    /// <summary>
+    /// What the registry says of the installed application, and what the next write puts there.
+    /// </summary>
+    public class RegistryDataModel
+    {
+        public string ManufacturerName { get; set; }
+
+        public string ApplicationName { get; set; }
+
+        public bool IsInstalled { get; set; }
+
+        public Version InstalledVersion { get; set; }
+
+        public Version InstallerVersion { get; set; }
+
+        public Version FrameworkVersion { get; set; }
+
+        public bool IsEmbeddedInstaller { get; set; }
+
+        public string InstallFolderPath { get; set; }
+
+        public string UninstallerFolderPath { get; set; }
+
+        public string IconsFolderPath { get; set; }
+
+        public RegistryKey UninstallKey { get; set; }
+
+        public RegistryLegacyDataModel Legacy { get; set; }
+
+        public string[] Extensions { get; set; }
+
+        public List<CustomFileAssotiationDataModel> CustomFileAssotiations { get; set; }
+
+        public string HelpLink { get; set; }
+
+        public string URLInfoAbout { get; set; }
+
+        public string URLUpdateInfo { get; set; }
+
+        public long EstimatedSize { get; set; }
+
+        public string GetInstalledExePath()
+        {
+            return Path.Combine(InstallFolderPath, $"{ApplicationName}.exe");
+        }
+    }
+}

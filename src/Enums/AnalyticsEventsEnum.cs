@@ -1,0 +1,29 @@
+namespace Installer.Enums
+{
+    public enum AnalyticsEventsEnum
+    {
+        None,
+        InstallerStarted,
+        LicenseAccepted,
+        InstallStarted,
+        UpdateStarted,
+        RepairStarted,
+        UninstallStarted,
+        InstalSuccess,
+        UpdateSuccess,
+        RepairSuccess,
+        UninstallSuccess,
+        InstallationCanceled,
+        InstallErrorAlert,
+        FatalError,
+        ShowTryAgainAlert,
+        Hardware,
+        CidUpdate,
+        AnalyticsOn,
+        AnalyticsOff,
+        EmailEntered,
+        EmailMarketingAllowed,
+        EmailMarketingDisallowed,
+        InstalledAppLaunched
+    }
+}

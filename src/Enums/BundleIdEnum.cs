@@ -1,0 +1,9 @@
+namespace Installer.Enums
+{
+    public enum BundleIdEnum
+    {
+        Default,
+        AirMagic,
+        LuminarFlex
+    }
+}

@@ -1,0 +1,10 @@
+namespace Installer.Enums
+{
+    public enum ExternalFilesEnum
+    {
+        None,
+        Installer,
+        Redistributables,
+        Data
+    }
+}

@@ -1,0 +1,10 @@
+namespace Installer.Enums
+{
+    public enum InstallActionEnum
+    {
+        Install,
+        Update,
+        Repair,
+        Uninstall
+    }
+}

@@ -1,0 +1,11 @@
+namespace Installer.Enums
+{
+    public enum RegistryRootEnum
+    {
+        HKLM,
+        HKCU,
+        HKCR,
+        HKCC,
+        HKU
+    }
+}
