@@ -446,6 +446,7 @@ namespace Installer.Helpers
                 InstallFolderPath = installFolderPath,
                 UninstallKey = uninstallKey,
                 Legacy = legacyData,
+                Extensions = installerCustomDataModel.Extensions,
                 CustomFileAssotiations = installerCustomDataModel.CustomFileAssotiations
             };
         }

@@ -1032,7 +1032,7 @@ namespace Installer.Models
 
             Task.Run(() =>
             {
-                AnalyticsHelper.SendEvent(AnalyticsEventsEnum.Hardware);
+                AnalyticsHelper.SendEvent(AnalyticsEventsEnum.Hardware, new Dictionary<string, string> { ["HardwareId"] = SettingsHelper.Instance.UserHwIdGenerationMethod.GetHardwareId() });
             });
         }
 
