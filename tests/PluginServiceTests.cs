@@ -36,16 +36,15 @@ namespace Installer.Tests
         }
 
         [Fact]
-        public void PhotoshopPlugins_InstallIntoFiltersFolders_AndUninstallAfterAppFolderIsGone()
+        public void PhotoshopPlugins_InstallIntoFiltersFolders_RememberCustomHost_AndUninstall()
         {
-            var appFolder = Directory.CreateDirectory(Path.Combine(_root, "App")).FullName;
+            var appFolder = Directory.CreateDirectory(Path.Combine(_root, "App", "Plug-ins")).Parent.FullName;
             var exePath = Path.Combine(appFolder, "App.exe");
-            File.WriteAllText(exePath, "");
-            File.WriteAllText(Path.Combine(appFolder, "Filter.8bf"), "filter");
+            File.WriteAllText(Path.Combine(appFolder, "Plug-ins", "Filter.8bf"), "filter");
 
             // Photoshop found in the registry, with the newer Required folder.
             var photoshopHost = Path.Combine(_root, "Photoshop");
-            var photoshopFilter = Path.Combine(photoshopHost, "Required", "Plug-ins", "Filters", "Filter.8bf");
+            var photoshopFilter = Path.Combine(photoshopHost, "Required", "Plug-ins", "Filters", AppName + ".8bf");
             Directory.CreateDirectory(Path.GetDirectoryName(photoshopFilter));
             using (var key = _localMachine.CreateSubKey(PhotoshopKey))
             {
@@ -54,12 +53,11 @@ namespace Installer.Tests
 
             // Photoshop Elements not in the registry: the user's own folder, without the Required folder.
             var elementsHost = Directory.CreateDirectory(Path.Combine(_root, "Elements")).FullName;
-            var elementsFilter = Path.Combine(elementsHost, "Plug-ins", "Filters", "Filter.8bf");
+            var elementsFilter = Path.Combine(elementsHost, "Plug-ins", "Filters", AppName + ".8bf");
 
             var service = new PluginService(Manufacturer, AppName, PluginEnum.Photoshop | PluginEnum.PsElements);
             var photoshop = service.GetPluginCollection().Single(plugin => plugin.Id == PluginEnum.Photoshop);
             var elements = service.GetPluginCollection().Single(plugin => plugin.Id == PluginEnum.PsElements);
-            Assert.True(photoshop.IsAppDetected);
             Assert.True(photoshop.SelectedForInstall);
             Assert.False(elements.IsAppDetected);
             Assert.False(elements.CanInstall());
@@ -70,16 +68,16 @@ namespace Installer.Tests
 
             Assert.Equal("filter", File.ReadAllText(photoshopFilter));
             Assert.True(File.Exists(elementsFilter));
-            Assert.Contains(photoshopFilter, RegistryHelper.GetCustomPluginPath(Manufacturer, AppName, "Photoshop"));
-            Assert.Contains(elementsFilter, RegistryHelper.GetCustomPluginPath(Manufacturer, AppName, "Photoshop Elements"));
+            Assert.Empty(RegistryHelper.GetCustomPluginPath(Manufacturer, AppName, "Photoshop"));
 
-            // The installer removes the install folder before it uninstalls the plugins.
+            // The next run (update, uninstall) finds the host the user gave.
             Directory.Delete(appFolder, true);
-            service.UninstallPlugins(exePath);
+            var nextService = new PluginService(Manufacturer, AppName, PluginEnum.Photoshop | PluginEnum.PsElements);
+            Assert.True(nextService.GetPluginCollection().Single(plugin => plugin.Id == PluginEnum.PsElements).CanInstall());
+            nextService.UninstallPlugins(exePath);
 
             Assert.False(File.Exists(photoshopFilter));
             Assert.False(File.Exists(elementsFilter));
-            Assert.Empty(RegistryHelper.GetCustomPluginPath(Manufacturer, AppName, "Photoshop"));
             Assert.Empty(RegistryHelper.GetCustomPluginPath(Manufacturer, AppName, "Photoshop Elements"));
         }
 

@@ -1,4 +1,3 @@
-using System;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -8,9 +7,8 @@ using Installer.Helpers;
 namespace Installer.Plugins
 {
     /// <summary>
-    /// Photoshop-family host: the app's .8bf filters are copied into the host's Filters folder.
-    /// The copied files are remembered with RegistryHelper.SetCustomPluginPath, so that they can be
-    /// removed after the install folder is gone.
+    /// Photoshop-family host: the app's .8bf filter is copied into the host's Filters folder as
+    /// &lt;SourceName&gt;.8bf. A host path the user gave is remembered with RegistryHelper.SetCustomPluginPath.
     /// </summary>
     public class PsPlugin : PluginBase
     {
@@ -21,12 +19,15 @@ namespace Installer.Plugins
         {
             _settings = settings;
             _detectedAppPath = FindAppPath();
+            CustomAppPath = RegistryHelper.GetCustomPluginPath(_settings.SourceManufacturer, _settings.SourceName, _settings.TargetName);
             SelectedForInstall = IsAppDetected;
         }
 
         public override bool IsAppDetected => !string.IsNullOrEmpty(_detectedAppPath);
 
         private string AppPath => string.IsNullOrEmpty(CustomAppPath) ? _detectedAppPath : CustomAppPath;
+
+        private string PluginFileName => _settings.SourceName + PsPluginSettingsBase.Extention;
 
         public override bool CanInstall()
         {
@@ -42,26 +43,26 @@ namespace Installer.Plugins
                 Directory.CreateDirectory(filtersPath);
             }
 
-            var sourceFolderPath = Path.GetDirectoryName(installedAppExePath);
-            var copiedFiles = Directory.GetFiles(sourceFolderPath, PsPluginSettingsBase.ExtentionMask).Select(file =>
-            {
-                var target = Path.Combine(filtersPath, Path.GetFileName(file));
-                File.Copy(file, target, true);
-                return target;
-            }).ToList();
+            var sourceFolderPath = Path.Combine(Path.GetDirectoryName(installedAppExePath), PsPluginSettingsBase.PluginInstalledInnerPath);
+            var sourceFilePath = Directory.GetFiles(sourceFolderPath, PsPluginSettingsBase.ExtentionMask).First();
+            File.Copy(sourceFilePath, Path.Combine(filtersPath, PluginFileName), true);
 
-            RegistryHelper.SetCustomPluginPath(_settings.SourceManufacturer, _settings.SourceName, _settings.TargetName,
-                string.Join(Path.PathSeparator.ToString(), copiedFiles));
+            if (!string.IsNullOrEmpty(CustomAppPath))
+            {
+                RegistryHelper.SetCustomPluginPath(_settings.SourceManufacturer, _settings.SourceName, _settings.TargetName, CustomAppPath);
+            }
         }
 
         public override void Uninstall(string installedAppExePath)
         {
-            var copiedFiles = RegistryHelper.GetCustomPluginPath(_settings.SourceManufacturer, _settings.SourceName, _settings.TargetName);
-            foreach (var file in copiedFiles.Split(new[] { Path.PathSeparator }, StringSplitOptions.RemoveEmptyEntries))
+            if (CanInstall())
             {
-                if (File.Exists(file))
+                var pluginFilePaths = new[] { PsPluginSettingsBase.PluginInnerPath, PsPluginSettingsBase.PluginInnerPathOld }
+                    .Select(innerPath => Path.Combine(AppPath, innerPath, PluginFileName));
+
+                foreach (var pluginFilePath in pluginFilePaths.Where(File.Exists))
                 {
-                    File.Delete(file);
+                    File.Delete(pluginFilePath);
                 }
             }
 
