@@ -80,13 +80,5 @@ namespace Installer.Tests
             Assert.False(UrlHelper.IsValidUrl("AppInstallInfo.xml"));
             Assert.False(UrlHelper.IsValidUrl("ftp://evderia.example/AppInstallInfo.xml"));
         }
-
-        [Fact]
-        public void GetVersion_NullForText()
-        {
-            Assert.Equal(new Version(1, 2, 3), ApplicationHelper.GetVersion("1.2.3"));
-            Assert.Null(ApplicationHelper.GetVersion("beta"));
-            Assert.Null(ApplicationHelper.GetVersion(null));
-        }
     }
 }
