@@ -55,7 +55,7 @@ namespace Installer.Helpers
 
         public string UpdateFilesFolderPath => Path.Combine(TempFolderPath, "UpdateFiles");
 
-        public string InstallerRunningPath => typeof(InstallerData).Assembly.Location;
+        public string InstallerRunningPath => ProcessHelper.GetCurrentProcessPath();
 
         public Version InstallerVersion => typeof(InstallerData).Assembly.GetName().Version;
 
