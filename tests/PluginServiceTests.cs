@@ -70,10 +70,10 @@ namespace Installer.Tests
             Assert.True(File.Exists(elementsFilter));
             Assert.Empty(RegistryHelper.GetCustomPluginPath(Manufacturer, AppName, "Photoshop"));
 
-            // The next run (update, uninstall) finds the host the user gave.
+            // The next run (update, uninstall) finds the host the user gave and selects its plugin.
             Directory.Delete(appFolder, true);
             var nextService = new PluginService(Manufacturer, AppName, PluginEnum.Photoshop | PluginEnum.PsElements);
-            Assert.True(nextService.GetPluginCollection().Single(plugin => plugin.Id == PluginEnum.PsElements).CanInstall());
+            Assert.True(nextService.GetPluginCollection().Single(plugin => plugin.Id == PluginEnum.PsElements).SelectedForInstall);
             nextService.UninstallPlugins(exePath);
 
             Assert.False(File.Exists(photoshopFilter));

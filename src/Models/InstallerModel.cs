@@ -583,7 +583,7 @@ namespace Installer.Models
                 _updateFilesToDownload.Add(
                   new DownloadFileConfig
                   {
-                      DestinationPath = Path.Combine(ApplicationHelper.Data.TempFolderPath, "Installer.exe"),
+                      DestinationPath = Path.Combine(ApplicationHelper.Data.UpdateFilesFolderPath, "Installer.exe"),
                       Url = _installerInfo.GetDataUrl(false),
                       Size = 0,
                   });
@@ -1282,7 +1282,7 @@ namespace Installer.Models
             {
                 var patchError = _diffUpdaterModel.Update();
 
-                string installerPath = Path.Combine(ApplicationHelper.Data.TempFolderPath, "Installer.exe");
+                string installerPath = Path.Combine(ApplicationHelper.Data.UpdateFilesFolderPath, "Installer.exe");
                 string uninstallerPath = Path.Combine(ApplicationHelper.Data.UninstallerFolderPath, "Installer.exe");
 
                 File.Copy(installerPath, uninstallerPath, true);

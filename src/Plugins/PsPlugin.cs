@@ -20,7 +20,7 @@ namespace Installer.Plugins
             _settings = settings;
             _detectedAppPath = FindAppPath();
             CustomAppPath = RegistryHelper.GetCustomPluginPath(_settings.SourceManufacturer, _settings.SourceName, _settings.TargetName);
-            SelectedForInstall = IsAppDetected;
+            SelectedForInstall = CanInstall();
         }
 
         public override bool IsAppDetected => !string.IsNullOrEmpty(_detectedAppPath);

@@ -144,9 +144,9 @@ namespace Installer.ViewModels
 
         protected virtual async void FinishCommandExecute()
         {
-            // Email capture applies only to installs with email collection enabled; every other
-            // case goes straight to launching.
-            if (IsEmail && CurrentInstallAction == InstallActionEnum.Install)
+            // Email capture applies only to successful installs with email collection enabled;
+            // every other case goes straight to launching.
+            if (IsEmail && !IsError && CurrentInstallAction == InstallActionEnum.Install)
             {
                 // Validation is switched on at the first Finish press, and OnNavigateTo turns it
                 // off again on each visit.
