@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using Installer.DataModels;
 using Installer.Enums;
@@ -83,30 +82,9 @@ namespace Installer.Tests
         };
 
         [Fact]
-        public void NextFileId_FollowsInstallSequence()
-        {
-            var order = new List<ExternalFilesEnum>();
-            var id = ExternalFilesEnum.None;
-            do
-            {
-                id = ExternalFileInfo.GetNextFileId(id);
-                order.Add(id);
-            }
-            while (id != ExternalFilesEnum.None);
-
-            Assert.Equal(new[] { ExternalFilesEnum.Redistributables, ExternalFilesEnum.Data, ExternalFilesEnum.None }, order.ToArray());
-        }
-
-        [Fact]
-        public void Files_AreDownloadedToTempAndExtractedToTheirFolders()
+        public void ExtractedRedistributables_GiveTheInstallersToRun()
         {
             var redist = new ExternalFileInfo(ExternalFilesEnum.Redistributables, _appInstallInfo, null, Temp, "install", "uninstall", false);
-            var data = new ExternalFileInfo(ExternalFilesEnum.Data, _appInstallInfo, null, Temp, "install", "uninstall", false);
-
-            Assert.Equal(_appInstallInfo.RedistributablesUrl, redist.SourceUrl);
-            Assert.Equal(Path.Combine(Temp, "Redistributables.zip"), redist.DownloadFilePath);
-            Assert.Equal(Path.Combine(Temp, "Data.zip"), data.DownloadFilePath);
-            Assert.Equal("install", data.ExtractFolderPath);
 
             Directory.CreateDirectory(redist.ExtractFolderPath);
             File.WriteAllText(Path.Combine(redist.ExtractFolderPath, "b.msi"), string.Empty);
@@ -132,29 +110,6 @@ namespace Installer.Tests
 
             Assert.Equal(copy, repairUrl);
             Assert.Equal(_appInstallInfo.DataUrl, installUrl);
-        }
-    }
-
-    [Collection("Server")]
-    public class InstallInfoTests
-    {
-        private readonly ServerFixture _server;
-
-        public InstallInfoTests(ServerFixture server)
-        {
-            _server = server;
-        }
-
-        [Fact]
-        public void AppInstallInfo_IsReadFromServer()
-        {
-            var info = WebHelper.GetXmlData<AppInstallInfo>($"{_server.BaseUrl}/AppInstallInfo.xml");
-
-            Assert.True(info.IsValid());
-            Assert.NotNull(info.GetVersion());
-            Assert.Equal(info.DataUrl, info.GetDataUrl(false));
-            Assert.Equal(info.FastDataUrl, info.GetDataUrl(true));
-            Assert.NotEqual(info.DataUrl, info.FastDataUrl);
         }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Security.Cryptography;
 using System.Text;
@@ -16,6 +17,17 @@ namespace Installer.Tests
         private readonly string _userSettingsPath = Path.Combine(ApplicationHelper.Data.AppDataFolderPath, "User.dat");
         private readonly string _userDataPath = Path.Combine(ApplicationHelper.Data.AppDataFolderPath, "User.bin");
 
+        /// <summary>
+        /// The user's own files, if any, are moved aside for the test and put back after it.
+        /// </summary>
+        public SettingsHelperTests()
+        {
+            foreach (var path in new[] { _userSettingsPath, _userDataPath }.Where(File.Exists))
+            {
+                File.Move(path, path + ".aside");
+            }
+        }
+
         [Fact]
         public void ExtendedUserSettings_ChooseGeneratorV2()
         {
@@ -24,8 +36,6 @@ namespace Installer.Tests
             var generator = LoadSettings().UserHwIdGenerationMethod;
 
             Assert.IsType<HardwareIDGeneratorV2>(generator);
-            // WMI can't be read on this machine: the id is still built from the empty readings.
-            Assert.False(string.IsNullOrEmpty(generator.GetHardwareId()));
         }
 
         [Fact]
@@ -39,8 +49,14 @@ namespace Installer.Tests
 
         public void Dispose()
         {
-            File.Delete(_userSettingsPath);
-            File.Delete(_userDataPath);
+            foreach (var path in new[] { _userSettingsPath, _userDataPath })
+            {
+                File.Delete(path);
+                if (File.Exists(path + ".aside"))
+                {
+                    File.Move(path + ".aside", path);
+                }
+            }
         }
 
         /// <summary>

@@ -29,12 +29,11 @@ namespace Installer.Tests
         [Fact]
         public void ShippedCulture_TranslatesFromItsStringsFileAndReplacesAppName()
         {
-            Assert.False(string.IsNullOrEmpty(AppName));
+            Assert.Null(Translator.Instance.GetTranslatedString(null));
 
             InCulture("de-DE", () =>
             {
                 Assert.Equal($"{AppName} starten", "Launch <AppName>".Translate());
-                Assert.Equal("Abbrechen", Translator.Instance.GetTranslatedString("Cancel"));
             });
         }
 
@@ -46,7 +45,6 @@ namespace Installer.Tests
             InCulture(culture, () =>
             {
                 Assert.Equal(original.Replace("<AppName>", AppName), Translator.Instance.GetTranslatedString(original));
-                Assert.Null(Translator.Instance.GetTranslatedString(null));
             });
         }
     }

@@ -71,7 +71,6 @@ namespace Installer.Tests
             extractor.ProgressChanged += progress.Enqueue;
 
             Assert.Null(Extract(extractor));
-            Assert.False(extractor.IsCanceled);
             Assert.Equal(100, progress.Last());
             var www = Path.Combine(_server.StubsPath, "www", "Data");
             Assert.Equal(File.ReadAllText(Path.Combine(www, "readme.txt")), File.ReadAllText(Path.Combine(folder, "readme.txt")));

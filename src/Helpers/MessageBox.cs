@@ -13,8 +13,7 @@ namespace Installer.Helpers
     public static class MessageBox
     {
         /// <summary>
-        /// A plain notice. Its signature holds no WPF type, so that its callers (DiffUpdaterModel.Update)
-        /// also compile where WPF is absent: the tests under Mono.
+        /// A plain notice with an OK button.
         /// </summary>
         public static void Show(string message, string title = null)
         {

@@ -67,7 +67,7 @@ namespace Installer.Helpers
             public string AppInstallInfo { get; set; }
 
             /// <summary>
-            /// Used with /localurls: the stub server on this machine.
+            /// The AppInstallInfo.xml URL used with /localurls.
             /// </summary>
             public string AppInstallInfoLocal { get; set; }
 

@@ -16,12 +16,9 @@ namespace Installer.Models.DeviceIdComponents
 
         public WmiDeviceIdComponent(string name, string wmiClass, string wmiProperty)
         {
-            Name = name;
             _wmiClass = wmiClass;
             _wmiProperty = wmiProperty;
         }
-
-        public string Name { get; }
 
         public string GetValue()
         {
