@@ -102,8 +102,15 @@ namespace Installer
 
 		public void ReleaseMutex()
 		{
-			_mutex?.ReleaseMutex();
-			_mutex?.Close();
+			try
+			{
+				_mutex?.ReleaseMutex();
+				_mutex?.Close();
+			}
+			catch (Exception ex) when (ex is ApplicationException || ex is ObjectDisposedException)
+			{
+				// Only the owning thread can release the mutex, and only once; else the system frees it at exit.
+			}
 		}
 	}
 }

@@ -106,6 +106,42 @@ namespace Installer.Tests
             Assert.True(File.Exists(Path.Combine(_appFolder, "Old", "removed.txt")));
         }
 
+        [Fact]
+        public async Task FileThatFailsItsRecheckIsReportedAndNotCompleted()
+        {
+            Directory.CreateDirectory(_appFolder);
+            var source = Path.Combine(_appFolder, "source.txt");
+            File.WriteAllText(source, "data");
+            var downloader = new UpdateFilesDownloaderModel(new List<DownloadFileConfig>
+            {
+                new DownloadFileConfig { Url = new Uri(source).AbsoluteUri, Size = 5,
+                    DestinationPath = Path.Combine(ApplicationHelper.Data.UpdateFilesFolderPath, "md5", "source.txt") }
+            });
+            var events = new List<string>();
+            downloader.DownloadingFilesCompleted += () => events.Add("completed");
+            downloader.DownloadingFilesProgressChanged += _ => File.Delete(source);
+            downloader.DownloadingFilesError += (url, ex, retry) => events.Add("error");
+            await downloader.DownloadAsync();
+
+            Assert.Equal(new[] { "error" }, events);
+        }
+
+        [Fact]
+        public void UpdateFindsADownloadedFileWhoseNameBeginsWithASpace()
+        {
+            Directory.CreateDirectory(_appFolder);
+            var model = new DiffUpdaterModel(_appFolder, "[{\"RelativePath\":\" notes.txt\",\"MD5Hash\":\"md5\",\"Size\":5}]",
+                ApplicationHelper.Data.UpdateFilesFolderPath);
+            model.ConfigsGenerationProgressChanged += _ => { };
+            model.Init();
+            var download = Assert.Single(model.GetFilesToDownload("http://localhost/files"));
+            Directory.CreateDirectory(Path.GetDirectoryName(download.DestinationPath));
+            File.WriteAllText(download.DestinationPath, "notes");
+
+            Assert.Equal(string.Empty, model.Update());
+            Assert.Equal("notes", File.ReadAllText(Path.Combine(_appFolder, " notes.txt")));
+        }
+
         /// <summary>
         /// An installed copy with one unchanged file, one changed file and one the config no longer lists.
         /// </summary>

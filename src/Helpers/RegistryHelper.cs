@@ -64,10 +64,12 @@ namespace Installer.Helpers
 
         private static void DeleteSubkeyTree(RegistryRootEnum root, string subKey)
         {
-            if (GetRegKey(root, subKey) == null)
+            var registryKey = GetRegKey(root, subKey);
+            if (registryKey == null)
             {
                 return;
             }
+            registryKey.Close();
 
             switch (root)
             {
@@ -97,6 +99,7 @@ namespace Installer.Helpers
             {
                 registryKey.DeleteValue(value);
             }
+            registryKey?.Close();
         }
 
         private static RegistryKey GetRegKey(RegistryRootEnum root, string subKey, bool forCreate = false)
@@ -165,7 +168,7 @@ namespace Installer.Helpers
         private static List<RegistryKey> GetUninstallKeyList(string uninstallKeyName, string manufacturerName, string appName, bool isWritable = false, bool onlyFirst = false)
         {
             var list = new List<RegistryKey>();
-            var uninstallView = GetRegKey(RegistryRootEnum.HKLM, uninstallKeyName);
+            using var uninstallView = GetRegKey(RegistryRootEnum.HKLM, uninstallKeyName);
 
             if (uninstallView == null)
             {
@@ -182,6 +185,7 @@ namespace Installer.Helpers
 
                 var publisher = uninstallInstance.GetValue("Publisher")?.ToString();
                 var displayName = uninstallInstance.GetValue("DisplayName")?.ToString();
+                uninstallInstance.Close();
 
                 if (string.IsNullOrEmpty(publisher) || string.IsNullOrEmpty(displayName) ||
                     publisher != manufacturerName || displayName != appName)
@@ -204,7 +208,7 @@ namespace Installer.Helpers
 
         private static string GetUfhArpValueName(string uninstallKeyNodeName)
         {
-            var ufhArpKey = GetRegKey(RegistryRootEnum.HKLM, UfhArpKeyName);
+            using var ufhArpKey = GetRegKey(RegistryRootEnum.HKLM, UfhArpKeyName);
             if (ufhArpKey == null)
             {
                 return null;
@@ -281,7 +285,7 @@ namespace Installer.Helpers
             DeleteSubkeyTree(RegistryRootEnum.HKCR, progIdKey);
             foreach (var extension in data.Extensions)
             {
-                DeleteSubkeyTree(RegistryRootEnum.HKCR, $@"{extension}");
+                RemoveValue(RegistryRootEnum.HKCR, $@"{extension}", string.Empty);
             }
 
             RemoveCustomFilesAssotiations(data);
@@ -298,7 +302,7 @@ namespace Installer.Helpers
 
                 foreach (var extension in customFileAssotiationInfo.Extentions)
                 {
-                    DeleteSubkeyTree(RegistryRootEnum.HKCR, $@"{extension}");
+                    RemoveValue(RegistryRootEnum.HKCR, $@"{extension}", string.Empty);
                 }
             }
         }
@@ -395,6 +399,7 @@ namespace Installer.Helpers
             {
                 legacyData.UninstallSubKeyNameList.Add(GetSubKeyName(RegistryRootEnum.HKLM, uninstallLegacyKey));
                 var ufhArpValueName = GetUfhArpValueName(uninstallLegacyKey.Name);
+                uninstallLegacyKey.Close();
                 if (!string.IsNullOrEmpty(ufhArpValueName))
                 {
                     legacyData.UfhArpValueNameList.Add(ufhArpValueName);
@@ -413,6 +418,7 @@ namespace Installer.Helpers
                 {
                     legacyData.UninstallSubKeyNameList.Add(GetSubKeyName(RegistryRootEnum.HKLM, currentUninstallLegacyWowKey));
                     var ufhArpValueName = GetUfhArpValueName(currentUninstallLegacyWowKey.Name);
+                    currentUninstallLegacyWowKey.Close();
                     if (!string.IsNullOrEmpty(ufhArpValueName))
                     {
                         legacyData.UfhArpValueNameList.Add(ufhArpValueName);
@@ -458,7 +464,7 @@ namespace Installer.Helpers
                 DeleteSubkeyTree(RegistryRootEnum.HKLM, subKeyName);
             }
 
-            var ufhArpKey = GetRegKey(RegistryRootEnum.HKLM, UfhArpKeyName);
+            using var ufhArpKey = GetRegKey(RegistryRootEnum.HKLM, UfhArpKeyName);
             if (ufhArpKey == null)
             {
                 return;

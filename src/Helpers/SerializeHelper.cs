@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Text;
 using System.Xml.Serialization;
 
 namespace Installer.Helpers
@@ -13,12 +12,11 @@ namespace Installer.Helpers
 
             T result;
 
-            var bytes = Encoding.BigEndianUnicode.GetBytes(value);
             try
             {
-                using (var stream = new MemoryStream(bytes))
+                using (var reader = new StringReader(value))
                 {
-                    result = (T) serializer.Deserialize(stream);
+                    result = (T) serializer.Deserialize(reader);
                 }
             }
             catch (Exception ex)

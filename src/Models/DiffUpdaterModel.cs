@@ -250,7 +250,8 @@ namespace Installer.Models
         /// <returns>The full path of the source file form the file config.</returns>
         private string GetSourcePath(FileConfig config)
         {
-            return Path.Combine(_updateFilesPath, config.MD5Hash, Path.GetFileName(config.RelativePath));
+            var fileName = Path.GetFileName(config.RelativePath);
+            return Path.Combine(_updateFilesPath, config.MD5Hash, fileName[0] == ' ' ? fileName.Remove(0, 1) : fileName);
         }
 
         /// <summary>

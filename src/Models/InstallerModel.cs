@@ -703,7 +703,14 @@ namespace Installer.Models
                 {
                     _currentFile.IsDownloaded = ResourceHelper.ExportEmbeddedResource(_currentFile.Id, ApplicationHelper.Data.TempFolderPath);
 
-                    OnDownloadCompleted();
+                    if (_currentFile.IsDownloaded)
+                    {
+                        OnDownloadCompleted();
+                    }
+                    else
+                    {
+                        OnFatalError($"Can not export [{_currentFile.Id}]");
+                    }
                 }
                 else
                 {
@@ -1163,6 +1170,7 @@ namespace Installer.Models
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message);
+                OnFatalError(nameof(ProcessCurrentFile), ex);
             }
         }
 
@@ -1205,6 +1213,10 @@ namespace Installer.Models
                 {
                     message = TranslatorExtension.Translate("Failed connect to server. Try again later.");
                 }
+                else
+                {
+                    message = TranslatorExtension.Translate("Please check your internet connection and try again.");
+                }
             }
             else
             {
@@ -1239,6 +1251,10 @@ namespace Installer.Models
                 else if (webEx.Status == WebExceptionStatus.ProtocolError)
                 {
                     message = TranslatorExtension.Translate("Failed connect to server. Try again later.");
+                }
+                else
+                {
+                    message = TranslatorExtension.Translate("Please check your internet connection and try again.");
                 }
             }
             else
@@ -1306,7 +1322,10 @@ namespace Installer.Models
                 }
             });
 
-            EndInstall();
+            if (!IsError)
+            {
+                EndInstall();
+            }
         }
 
         private void OnExtractCompleted()

@@ -79,14 +79,7 @@ namespace Installer.Models
             {
                 foreach (var fileConfig in notDownloadedConfigs)
                 {
-                    try
-                    {
-                        await DownloadFileAsync(fileConfig, false);
-                    }
-                    catch (Exception ex)
-                    {
-                        DownloadingFilesError(_fileUrl, ex, EnsureFilesDownloadedAsync);
-                    }
+                    await DownloadFileAsync(fileConfig, false);
                 }
             }
         }
@@ -126,6 +119,7 @@ namespace Installer.Models
                             timer.Start();
                         };
 
+                        timer.Start();
                         await client.DownloadFileTaskAsync(url, destinationPath);
 
                         if (updateProgress)
