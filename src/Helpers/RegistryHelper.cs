@@ -410,15 +410,15 @@ namespace Installer.Helpers
 
             #region x64Version
 
-            var uninstallLegacyWowKeyList = GetUninstallKeyList(Uninstall64KeyName,
+            var uninstallX64KeyList = GetUninstallKeyList(Uninstall64KeyName,
                 installerCustomDataModel.ManufacturerName, installerCustomDataModel.ApplicationName, true);
-            foreach (var currentUninstallLegacyWowKey in uninstallLegacyWowKeyList)
+            foreach (var currentUninstallX64Key in uninstallX64KeyList)
             {
-                if (!currentUninstallLegacyWowKey.Name.EndsWith(installerCustomDataModel.ApplicationName))
+                if (!currentUninstallX64Key.Name.EndsWith(installerCustomDataModel.ApplicationName))
                 {
-                    legacyData.UninstallSubKeyNameList.Add(GetSubKeyName(RegistryRootEnum.HKLM, currentUninstallLegacyWowKey));
-                    var ufhArpValueName = GetUfhArpValueName(currentUninstallLegacyWowKey.Name);
-                    currentUninstallLegacyWowKey.Close();
+                    legacyData.UninstallSubKeyNameList.Add(GetSubKeyName(RegistryRootEnum.HKLM, currentUninstallX64Key));
+                    var ufhArpValueName = GetUfhArpValueName(currentUninstallX64Key.Name);
+                    currentUninstallX64Key.Close();
                     if (!string.IsNullOrEmpty(ufhArpValueName))
                     {
                         legacyData.UfhArpValueNameList.Add(ufhArpValueName);
@@ -428,8 +428,8 @@ namespace Installer.Helpers
                 {
                     isInstalled = true;
                     installedVersion =
-                        ApplicationHelper.GetVersion(currentUninstallLegacyWowKey.GetValue("DisplayVersion")?.ToString());
-                    uninstallKey = currentUninstallLegacyWowKey;
+                        ApplicationHelper.GetVersion(currentUninstallX64Key.GetValue("DisplayVersion")?.ToString());
+                    uninstallKey = currentUninstallX64Key;
                 }
             }
 

@@ -57,7 +57,7 @@ namespace Installer.Models
 
         #region private properties
 
-        private bool _isRepair => ApplicationHelper.Startup.IsRepair || _installAction == InstallActionEnum.Repair;
+        private bool IsRepair => ApplicationHelper.Startup.IsRepair || _installAction == InstallActionEnum.Repair;
 
         #endregion private properties
 
@@ -160,7 +160,7 @@ namespace Installer.Models
             }
             else
             {
-                if (_appInstallInfo == null && !_isRepair)
+                if (_appInstallInfo == null && !IsRepair)
                 {
                     return false;
                 }
@@ -188,7 +188,7 @@ namespace Installer.Models
 
         private bool TryGetExternalFileLength(ExternalFilesEnum externalFile, out long length)
         {
-            var url = ExternalFileInfo.GetSourceUrl(externalFile, _appInstallInfo, _installerInfo, ApplicationHelper.Data.UninstallerFolderPath, _isRepair);
+            var url = ExternalFileInfo.GetSourceUrl(externalFile, _appInstallInfo, _installerInfo, ApplicationHelper.Data.UninstallerFolderPath, IsRepair);
 
             if (!WebHelper.TryGetContentLengthFromUrl(url, out length, out var ex))
             {
@@ -603,11 +603,11 @@ namespace Installer.Models
             }
         }
 
-        private DiffUpdaterModel GetDiffUpdaterModel(string xmlData)
+        private DiffUpdaterModel GetDiffUpdaterModel(string jsonData)
         {
             var updaterModel = new DiffUpdaterModel(
               _registryData.InstallFolderPath,
-              xmlData,
+              jsonData,
               ApplicationHelper.Data.UpdateFilesFolderPath);
 
             updaterModel.ConfigsGenerationProgressChanged += OnCreateConfigsProgressChanged;
@@ -1176,7 +1176,7 @@ namespace Installer.Models
 
         private bool OnRepairError(string errorString, Exception exception)
         {
-            if (!_isRepair || ApplicationHelper.Data.IsEmbeddedInstaller)
+            if (!IsRepair || ApplicationHelper.Data.IsEmbeddedInstaller)
             {
                 return false;
             }
@@ -1304,16 +1304,16 @@ namespace Installer.Models
                 File.Copy(installerPath, uninstallerPath, true);
 
                 string redistFile = ExternalFileInfo.GetFilePath(ApplicationHelper.Data.UninstallerFolderPath, ExternalFilesEnum.Redistributables);
-                string fordataFile = ExternalFileInfo.GetFilePath(ApplicationHelper.Data.UninstallerFolderPath, ExternalFilesEnum.Data);
+                string dataFile = ExternalFileInfo.GetFilePath(ApplicationHelper.Data.UninstallerFolderPath, ExternalFilesEnum.Data);
 
                 if (File.Exists(redistFile))
                 {
                     File.Delete(redistFile);
                 }
 
-                if (File.Exists(fordataFile))
+                if (File.Exists(dataFile))
                 {
-                    File.Delete(fordataFile);
+                    File.Delete(dataFile);
                 }
 
                 if (!string.IsNullOrEmpty(patchError))
