@@ -501,7 +501,7 @@ namespace Installer.Helpers
             uninstallKey.SetValue("HelpLink", data.HelpLink);
             uninstallKey.SetValue("URLInfoAbout", data.URLInfoAbout);
             uninstallKey.SetValue("URLUpdateInfo", data.URLUpdateInfo);
-            uninstallKey.SetValue("NoRapair", 0, RegistryValueKind.DWord);
+            uninstallKey.SetValue("NoRepair", 0, RegistryValueKind.DWord);
             uninstallKey.SetValue("InstallDate", installDate);
             uninstallKey.Close();
 
