@@ -15,7 +15,7 @@ using Xunit;
 namespace Installer.Tests
 {
     /// <summary>
-    /// Analytics and feedback POSTs, and the diff update (J7) against stubs/server.py.
+    /// Analytics and feedback POSTs, and the diff update against stubs/server.py.
     /// </summary>
     [Collection("Server")]
     public class AnalyticsAndUpdateTests : IDisposable
