@@ -21,14 +21,12 @@ namespace Installer.Helpers
 
         private static string GetProgId(string manufacturerName, string appName)
         {
-            var result = $"{manufacturerName}.{appName}".Replace(" ", "");
-            return result;
+            return $"{manufacturerName}.{appName}".Replace(" ", "");
         }
 
         private static string GetCustomProgId(string manufacturerName, string appName, string customName)
         {
-            var result = $"{GetProgId(manufacturerName, appName)}.{customName}";
-            return result;
+            return $"{GetProgId(manufacturerName, appName)}.{customName}";
         }
 
         private static void SetValue(RegistryRootEnum root, string subKey, params KeyValuePair<string, string>[] values)
@@ -124,11 +122,9 @@ namespace Installer.Helpers
                     break;
             }
 
-            var result = !forCreate 
+            return !forCreate 
                 ? key?.OpenSubKey(subKey, true) 
                 : key?.CreateSubKey(subKey, true);
-
-            return result;
         }
 
         private static string GetSubKeyName(RegistryRootEnum root, RegistryKey registryKey)

@@ -184,8 +184,7 @@ namespace Installer.Helpers
 
                 var userSettings = new UserSettings();
                 EncodingHelper.FromXmlString(ref userSettings, data);
-                var result =  GetUserData(userSettings);
-                return result;
+                return GetUserData(userSettings);
             }
             catch (Exception ex)
             {
@@ -208,8 +207,7 @@ namespace Installer.Helpers
                 var item = new SeldazaUserData();
                 EncodingHelper.FromXmlString(ref item, decryptedString);
 
-                var result = GetUserData(item);
-                return result;
+                return GetUserData(item);
             }
             catch (Exception ex)
             {
@@ -251,7 +249,7 @@ namespace Installer.Helpers
                 ActivationCode = userSettings.ActivationCode,
                 Hash = userSettings.Hash,
                 HardwareInfoGenerator = userSettings.IsExtended
-                    ? (HardwareInfoGenerator)new HardwareIDGeneratorV2()
+                    ? new HardwareIDGeneratorV2()
                     : new HardwareIDGeneratorV1()
             };
 

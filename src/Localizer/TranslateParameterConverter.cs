@@ -11,9 +11,7 @@ namespace Installer.Localizer
     {
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            object target = (parameter?.ToString()).Translate();
-
-            return target;
+            return (parameter?.ToString()).Translate();
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)

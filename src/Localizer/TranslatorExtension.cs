@@ -10,8 +10,7 @@ namespace Installer.Localizer
     {
         public static string Translate(this string original)
         {
-            var target = Translator.Instance.GetTranslatedString(original);
-            return target;
+            return Translator.Instance.GetTranslatedString(original);
         }
 
         public static IEnumerable<string> Translate(this IEnumerable<string> original)

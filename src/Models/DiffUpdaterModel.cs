@@ -81,8 +81,7 @@ namespace Installer.Models
 
             if (filesToDownload == null)
             {
-                IEnumerable<FileConfig> enumerable = new List<FileConfig>();
-                return enumerable;
+                return new List<FileConfig>();
             }
 
             return filesToDownload;

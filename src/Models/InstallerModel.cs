@@ -120,7 +120,6 @@ namespace Installer.Models
                 var res = AnalyticsHelper.SendEvent(analyticsEvent).Result;
                 ApplicationHelper.InstallConfig.ServerAnalyticsSettingsNotified = res;
                 ApplicationHelper.InstallConfig.Save();
-                return;
             });
         }
 
@@ -385,7 +384,7 @@ namespace Installer.Models
 
         private void ShowWindow()
         {
-            ((Window)IoCContainer.Instance.Resolve<IMainView>()).ShowDialog();
+            IoCContainer.Instance.Resolve<IMainView>().ShowDialog();
         }
 
         private void NavigateToFirstView()
@@ -991,7 +990,7 @@ namespace Installer.Models
 
         private void RunInstalledApplication()
         {
-            string path = Path.Combine(_registryData.GetInstalledExePath());
+            string path = _registryData.GetInstalledExePath();
             ProcessHelper.RunProcessNoAdmin(path);
         }
 
