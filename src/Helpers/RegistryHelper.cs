@@ -89,13 +89,13 @@ namespace Installer.Helpers
             }
         }
 
-        private static void RemoveValue(RegistryRootEnum root, string subKey, string value)
+        private static void RemoveValue(RegistryRootEnum root, string subKey, string valueName)
         {
             var registryKey = GetRegKey(root, subKey);
 
-            if (registryKey != null && registryKey.GetValueNames().Contains(value))
+            if (registryKey != null && registryKey.GetValueNames().Contains(valueName))
             {
-                registryKey.DeleteValue(value);
+                registryKey.DeleteValue(valueName);
             }
             registryKey?.Close();
         }
@@ -476,7 +476,7 @@ namespace Installer.Helpers
         {
             var installDate = DateTime.UtcNow.ToString("yyyyMMddHHmmss");
 
-            var uninstallSubKey = $@"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\{data.ApplicationName}";
+            var uninstallSubKey = $@"{Uninstall64KeyName}\{data.ApplicationName}";
             var embeddedInstaller = data.IsEmbeddedInstaller ? 1 : 0;
             var uninstallerFilePath = System.IO.Path.Combine(data.UninstallerFolderPath, "Installer.exe");
             var uninstallString = $"\"{uninstallerFilePath}\" /modify";
@@ -520,7 +520,7 @@ namespace Installer.Helpers
         {
             if (data.IsInstalled)
             {
-                var uninstallSubKey = $@"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\{data.ApplicationName}";
+                var uninstallSubKey = $@"{Uninstall64KeyName}\{data.ApplicationName}";
                 DeleteSubkeyTree(RegistryRootEnum.HKLM, uninstallSubKey);
             }
 
@@ -540,14 +540,14 @@ namespace Installer.Helpers
             var defaultIcoPath = $"{exeAppPath}, 0";
             var protocolKey = $@"SOFTWARE\Classes\{applicationName.Replace(" ", "").ToLower()}";
 
-            var valueUrlProtocol1 = new KeyValuePair<string, string>(string.Empty, $"URL:{urlProtocolName}");
-            var valueUrlProtocol2 = new KeyValuePair<string, string>("URL Protocol", string.Empty);
+            var valueUrlProtocolName = new KeyValuePair<string, string>(string.Empty, $"URL:{urlProtocolName}");
+            var valueUrlProtocolMarker = new KeyValuePair<string, string>("URL Protocol", string.Empty);
             var valueDefaultIcon = new KeyValuePair<string, string>(string.Empty, defaultIcoPath);
-            var valueProtocolKey1 = new KeyValuePair<string, string>(string.Empty, $"\"{exeAppPath}\" \"%1\"");
+            var valueOpenCommand = new KeyValuePair<string, string>(string.Empty, $"\"{exeAppPath}\" \"%1\"");
 
-            SetValue(RegistryRootEnum.HKCU, protocolKey, valueUrlProtocol1, valueUrlProtocol2);
+            SetValue(RegistryRootEnum.HKCU, protocolKey, valueUrlProtocolName, valueUrlProtocolMarker);
             SetValue(RegistryRootEnum.HKCU, $@"{protocolKey}\DefaultIcon", valueDefaultIcon);
-            SetValue(RegistryRootEnum.HKCU, $@"{protocolKey}\shell\open\command", valueProtocolKey1);
+            SetValue(RegistryRootEnum.HKCU, $@"{protocolKey}\shell\open\command", valueOpenCommand);
         }
 
         private static void RemoveLinkAssociation(string applicationName)
