@@ -682,9 +682,7 @@ namespace Installer.Models
 
         private void InitFile(ExternalFilesEnum fileId)
         {
-            var isRepair = ApplicationHelper.Startup.IsRepair || _installAction == InstallActionEnum.Repair;
-
-            _currentFile = new ExternalFileInfo(fileId, _appInstallInfo, _installerInfo, ApplicationHelper.Data.TempFolderPath, _registryData.InstallFolderPath, ApplicationHelper.Data.UninstallerFolderPath, isRepair);
+            _currentFile = new ExternalFileInfo(fileId, _appInstallInfo, _installerInfo, ApplicationHelper.Data.TempFolderPath, _registryData.InstallFolderPath, ApplicationHelper.Data.UninstallerFolderPath, IsRepair);
         }
 
         private void ProcessCurrentFile()
@@ -925,7 +923,7 @@ namespace Installer.Models
 
             _registryData.InstalledVersion = FileSystemHelper.GetFileVersion(installedExePath) ?? new Version();
 
-            var frameworkVersion = (ApplicationHelper.Startup.IsRepair || _installAction == InstallActionEnum.Repair) ? _registryData.FrameworkVersion : _appInstallInfo.GetFrameworkVersion();
+            var frameworkVersion = IsRepair ? _registryData.FrameworkVersion : _appInstallInfo.GetFrameworkVersion();
 
             _registryData.FrameworkVersion = frameworkVersion;
             _registryData.InstallerVersion = ApplicationHelper.Data.InstallerVersion;
